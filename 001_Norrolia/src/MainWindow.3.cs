@@ -1,0 +1,41 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Runtime.InteropServices;
+using Microsoft.UI.Xaml.Markup;
+
+public sealed partial class MainWindow : Microsoft.UI.Xaml.Window, IComponentConnector
+{
+    private interface IWeakConnectorMap
+    {
+        WeakReference GetWeakReference();
+        void SetWeakReference(WeakReference reference);
+        bool HasConnector(int connectionId);
+        void SetConnector(int connectionId, IComponentConnector connector);
+    }
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2409")]
+    private interface IBindingHost
+    {
+        void Refresh();
+        void Initialize();
+        void Release();
+        void Refresh(int phase);
+    }
+
+    [StructLayout(LayoutKind.Explicit, Size = 40)]
+    private struct NativeKeyInput
+    {
+        [FieldOffset(0)]
+        public uint Flags;
+        [FieldOffset(8)]
+        public ushort Kind;
+        [FieldOffset(10)]
+        public ushort Version;
+        [FieldOffset(12)]
+        public uint Length;
+        [FieldOffset(16)]
+        public uint Offset;
+        [FieldOffset(24)]
+        public nuint Capacity;
+    }
+}
