@@ -95,7 +95,7 @@ public sealed class CryptoService : ICryptoService
             throw new ArgumentException($"Salt must be at least {SaltBytes} bytes.", nameof(salt));
 
         // ARGON-1: Argon2id password hashing standard.
-        return BackupCryptoService.DeriveKey(masterPassword, salt, memoryCost: 131072, timeCost: 3, parallelism: 1);
+        return BackupCryptoService.DeriveKey(masterPassword, salt, memorySize: 131072, iterations: 3, parallelism: 1);
     }
 
     public byte[] GenerateSalt()
@@ -119,7 +119,7 @@ public sealed class CryptoService : ICryptoService
         try
         {
             // Derive key via Argon2id, then hash with SHA256 for storage
-            derivedKey = BackupCryptoService.DeriveKey(password, salt, memoryCost: 131072, timeCost: 3, parallelism: 1);
+            derivedKey = BackupCryptoService.DeriveKey(password, salt, memorySize: 131072, iterations: 3, parallelism: 1);
             hashBytes = SHA256.HashData(derivedKey);
             return Convert.ToBase64String(hashBytes);
         }

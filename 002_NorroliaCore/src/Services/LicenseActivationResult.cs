@@ -3,7 +3,7 @@ namespace Norrolia.Core.Services;
 public class LicenseActivationResult
 {
     public bool Success { get; set; }
-    public string Tier { get; set; } = LicenseService.TierLite;
+    public string Tier { get; set; } = LicenseTiers.Free;
     public string ErrorMessage { get; set; } = string.Empty;
 
     public static LicenseActivationResult Ok(string tier)

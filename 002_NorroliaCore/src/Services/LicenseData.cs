@@ -8,7 +8,7 @@ public class LicenseData
     public string LicenseKey { get; set; } = string.Empty;
 
     [JsonPropertyName("Tier")]
-    public string Tier { get; set; } = LicenseService.TierLite;
+    public string Tier { get; set; } = LicenseTiers.Free;
 
     [JsonPropertyName("InstanceId")]
     public string InstanceId { get; set; } = string.Empty;

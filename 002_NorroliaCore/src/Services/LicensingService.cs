@@ -100,6 +100,7 @@ namespace Norrolia.Core.Services
 
         private static readonly HttpClient VolatileHttpClient = new HttpClient(VolatileHttpHandler)
         {
+            BaseAddress = new Uri("https://license-server.example/"),
             Timeout = TimeSpan.FromSeconds(10),
         };
 

@@ -106,8 +106,7 @@ public class SensitiveDataDetector
     {
         foreach (Match match in CreditCardRegex.Matches(content))
         {
-            // The card pattern has no capturing group, so Groups[1] is empty here.
-            var cc = new string(match.Groups[1].Value.Where(char.IsDigit).ToArray());
+            var cc = new string(match.Value.Where(char.IsDigit).ToArray());
             if (IsValidCreditCard(cc) && PassesLuhnCheck(cc))
             {
                 matches.Add(new SensitiveMatch(SensitiveDataType.CreditCard, DetectionConfidence.High, match.Index, match.Length, match.Value));

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using Norrolia.Core.Models;
 
 namespace Norrolia.Core.Services;
 
@@ -7,8 +8,13 @@ namespace Norrolia.Core.Services;
 /// </summary>
 public sealed class VaultBackupRoot
 {
+    /// <summary>
+    /// The Kind that export writes and import demands; any other Kind is a foreign file.
+    /// </summary>
+    public const string CanonicalKind = "Norrolia.PlainBackup";
+
     [JsonPropertyName("Kind")]
-    public string Kind { get; set; } = "Norrolia.PlainBackup";
+    public string Kind { get; set; } = CanonicalKind;
 
     [JsonPropertyName("Schema")]
     public int Schema { get; set; } = 1;
@@ -32,10 +38,10 @@ public sealed class VaultBackupNote
     public string Content { get; set; } = string.Empty;
 
     /// <summary>
-    /// New notes get XorCategories.Default when the file has no Category.
+    /// New notes get the confidential-note category when the file has no Category.
     /// </summary>
     [JsonPropertyName("Category")]
-    public string Category { get; set; } = XorCategories.Default;
+    public string Category { get; set; } = SecureNote.CategoryToString(SecureNoteCategory.NoteConfidentielle);
 
     [JsonPropertyName("CreatedAtUtc")]
     public string CreatedAtUtc { get; set; } = string.Empty;

@@ -49,7 +49,7 @@ public sealed partial class VaultBackupService
             Kind = VaultBackupRoot.CanonicalKind,
             Schema = 1,
             CreatedUtc = DateTime.UtcNow.ToString("O", CultureInfo.InvariantCulture),
-            AppVersion = App.CurrentVersionString
+            AppVersion = typeof(VaultBackupService).Assembly.GetName().Version?.ToString() ?? string.Empty
         };
         foreach (var note in notes)
         {
@@ -139,7 +139,7 @@ public sealed partial class VaultBackupService
                 {
                     Title = n.Title ?? string.Empty,
                     Content = n.Content ?? string.Empty,
-                    Category = SecureNote.ParseCategory(n.Category ?? SecureNote.CategoryToString(NoteCategory.Notes)),
+                    Category = SecureNote.ParseCategory(n.Category ?? SecureNote.CategoryToString(SecureNoteCategory.NoteConfidentielle)),
                     CreatedAt = ParseUtcOrLocal(n.CreatedAtUtc)
                 });
         }

@@ -118,7 +118,7 @@ public sealed class VaultService : IVaultService, IDisposable
             };
         }
 
-        if (PasswordStrengthEvaluator.Evaluate(password) == PasswordStrengthLevel.None)
+        if (PasswordStrengthEvaluator.Evaluate(password) == PasswordStrength.Faible)
         {
             return new VaultSetupResult
             {
