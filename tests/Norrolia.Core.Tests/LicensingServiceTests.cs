@@ -9,8 +9,6 @@ public class LicensingServiceTests
     {
         var settings = new SettingsService();
         settings.Update(s => s.LicenseTier = "Pro");
-        var licensing = new LicensingService(settings);
-        File.Delete(licensing.GetLicenseFilePath());
         return (new LicensingService(settings), settings);
     }
 
@@ -65,8 +63,7 @@ public class LicensingServiceTests
     [InlineData(31, 0)]
     public void GraceLastsThirtyDaysFromTheLastValidation(int? daysAgo, int remaining)
     {
-        var data = new LicenseData { LastValidatedAt = DateTime.UtcNow.AddDays(-daysAgo ?? 0) };
-        if (daysAgo == null) data.LastValidatedAt = null;
+        var data = new LicenseData { LastValidatedAt = daysAgo is null ? null : DateTime.UtcNow.AddDays(-daysAgo.Value) };
 
         Assert.Equal(remaining, data.GraceDaysRemaining);
         Assert.Equal(remaining > 0, data.IsInGracePeriod);
