@@ -32,6 +32,8 @@ public class SensitiveDataDetectorTests
     [InlineData("-----BEGIN RSA PRIVATE KEY-----", SensitiveDataType.TokenCrypto, "-----BEGIN RSA PRIVATE KEY-----")]
     [InlineData("Authorization: Bearer abcdefgh.ijklmnop.qrstuvwx", SensitiveDataType.TokenCrypto, "abcdefgh.ijklmnop.qrstuvwx")]
     [InlineData("license: abc123-def", SensitiveDataType.LicenceLogiciel, "abc123-def")]
+    [InlineData("clé ABCD1-EFGH2-IJKL3", SensitiveDataType.LicenceLogiciel, "ABCD1-EFGH2-IJKL3")]
+    [InlineData("code Tr0ub4dor&3xyz", SensitiveDataType.ApiKey, "Tr0ub4dor&3xyz")]
     public void EachKindIsFound(string text, SensitiveDataType type, string matched)
     {
         var match = Assert.Single(_detector.Analyze(text).Matches);
@@ -52,6 +54,8 @@ public class SensitiveDataDetectorTests
     [Theory]
     [InlineData("Bonjour, on se retrouve demain à midi pour le déjeuner.")]
     [InlineData("license: premium")]
+    [InlineData("Informations importantes : rendez-vous à 9 h.")]
+    [InlineData("CONFIDENTIEL : commande 20241215 expédiée.")]
     [InlineData("")]
     public void PlainTextReportsNothing(string text)
     {

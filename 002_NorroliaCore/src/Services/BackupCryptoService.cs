@@ -277,7 +277,8 @@ namespace Norrolia.Core.Services
 			checked
 			{
 				offset += 4;
-				return (uint)value;
+				// Unchecked: a top byte of 0x80 or more is a large value, not an overflow.
+				return unchecked((uint)value);
 			}
 		}
 	}

@@ -15,14 +15,14 @@ public class SensitiveDataDetector
 
     // Password : contexte explicite + heuristique structurelle
     private static readonly Regex PasswordContextRegex = new(@"(?i)(?:password|passwd|pwd|mot\s*de\s*passe|mdp)\s*[:=]\s*[""']?([^\s""']{6,})[""']?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-    private static readonly Regex HighEntropyPasswordRegex = new(@"\b(?=.*[A-Z])(?=.*[a-z])(?=.*[0-9])(?=.*[^\w\s])[\S]{12,64}\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex HighEntropyPasswordRegex = new(@"\b(?=\S*[A-Z])(?=\S*[a-z])(?=\S*[0-9])(?=\S*[^\w\s])[\S]{12,64}\b", RegexOptions.Compiled);
 
     // Tokens cryptographiques et certificats
     private static readonly Regex CryptoTokenRegex = new(@"-----BEGIN (?:RSA |OPENSSH |EC |DSA |)(?:PRIVATE KEY|CERTIFICATE)-----", RegexOptions.Compiled);
     private static readonly Regex JwtTokenRegex = new(@"(?i)(?:bearer|token)\s+([a-zA-Z0-9-_]+\.[a-zA-Z0-9-_]+\.[a-zA-Z0-9-_]+)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     // Licences Logiciels
-    private static readonly Regex ProductLicenseRegex = new(@"\b(?:[A-Z0-9]{4,8}-?)+[A-Z0-9]{4,8}\b", RegexOptions.Compiled); // Cherche des formats type X-XXXXX-XXXXX ou XXXXX-XXXXX
+    private static readonly Regex ProductLicenseRegex = new(@"\b(?:[A-Z0-9]{4,8}-)+[A-Z0-9]{4,8}\b", RegexOptions.Compiled); // Cherche des formats type X-XXXXX-XXXXX ou XXXXX-XXXXX
     private static readonly Regex LicenseContextRegex = new(@"(?i)(?:licence|license|serial|cd\s*key|product\s*key|activation\s*code)\s*[:=]\s*[""']?([^\s""']{4,})[""']?", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public SensitiveDataResult Analyze(string content)
