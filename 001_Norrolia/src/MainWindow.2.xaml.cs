@@ -34,13 +34,16 @@ public sealed partial class MainWindow
         cleanupTimer.Stop();
         if (clipboardPending)
         {
-            // A failure to clear is swallowed so the pending flag and notice are still reset.
+            // A failure to clear, such as another process holding the clipboard, keeps the pending
+            // flag and restarts the timer, so the clear is tried again on its next tick.
             try
             {
                 Clipboard.Clear();
             }
             catch (Exception)
             {
+                clipboardTimer.Start();
+                return;
             }
             clipboardPending = false;
             SavedNotice.Text = Localize(ResourceLookup.oe(1136836774));

@@ -35,7 +35,7 @@ public sealed partial class MainWindow : Window
         {
             XamlRoot = Content.XamlRoot,
             RequestedTheme = GetRequestedTheme(),
-            Title = "SecureNotePeekTitle" + GetCategoryLabel(note.Category) + "SecureNotePeekTitle2" + note.Title,
+            Title = String("SecureNotePeekTitle") + GetCategoryLabel(note.Category) + String("SecureNotePeekTitle2") + note.Title,
             Content = content,
             CloseButtonText = String("Close"),
             PrimaryButtonText = String("SecureNoteCopy"),

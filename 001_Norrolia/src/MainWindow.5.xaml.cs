@@ -218,8 +218,11 @@ public sealed partial class MainWindow : Window
                 // raises arrives while monitoring is still paused.
                 await Task.Delay(500);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The same copy error as the preview's, with the exception message appended. It is
+                // not awaited, so monitoring resumes while the dialog is open.
+                _ = ShowMessageAsync(ResourceLookup.GetString(1136849120), ResourceLookup.GetString(1136849119) + ex.Message);
             }
         }
         finally

@@ -343,12 +343,12 @@ public sealed partial class MainWindow : Window
             dataPackage.SetText(cachedText);
             Clipboard.SetContent(dataPackage);
             Clipboard.Flush();
+            // The notice is shown only once the clipboard holds the text.
+            ShowFlashMessage();
         }
         catch (Exception)
         {
         }
-        // The notice is shown even if setting the clipboard failed.
-        ShowFlashMessage();
     }
 
     private void OnHidePreviewClick(object sender, RoutedEventArgs e)

@@ -583,7 +583,7 @@ public sealed partial class SqliteDatabaseService : IDatabaseService
         var items = new List<ClipItem>();
         using var connection = CreateConnection();
         var command = connection.CreateCommand();
-        command.CommandText = @"SELECT Id, Content, Timestamp, IsPinned, IsSensitive, SensitiveType, ImageId
+        command.CommandText = @"SELECT Id, Content, Timestamp, IsPinned, IsSensitive, SensitiveType, IsEncrypted
             FROM Clips
             ORDER BY IsPinned DESC, Timestamp DESC";
 

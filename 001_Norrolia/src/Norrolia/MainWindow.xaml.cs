@@ -270,14 +270,12 @@ public sealed partial class MainWindow : Window
             if (!await RequestAccessAsync(AccessMode.Access)) return;
 
             // The clip is read again from the database instead of using the menu item's copy, so
-            // the current stored content is what gets written back.
+            // the current stored content is what gets copied.
             var latestItem = _databaseService.GetAllClips().FirstOrDefault(c => c.Id == clip.Id);
-            // Empty content, or content still equal to the "[Encrypted]" marker, is left untouched
-            // and no requery happens.
+            // Empty content, or content still equal to the "[Encrypted]" marker, is not copied.
             if (latestItem != null && !string.IsNullOrEmpty(latestItem.Content) && latestItem.Content != "[Encrypted]")
             {
-                _databaseService.UpdateClip(clip.Id, latestItem.Content);
-                RequeryClipboardHistory();
+                await _clipboardService.CopyToClipboardAsync(latestItem.Content);
             }
         }
     }
