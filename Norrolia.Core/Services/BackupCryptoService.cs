@@ -54,7 +54,6 @@ namespace Norrolia.Core.Services
 			byte[] header;
 			byte[] ciphertext;
 			byte[] tag;
-			byte[] result;
 			checked
 			{
 				compressed = Compress(plaintext);
@@ -99,7 +98,7 @@ namespace Norrolia.Core.Services
 					byte[] output = new byte[58 + ciphertext.Length];
 					Buffer.BlockCopy(header, 0, output, 0, 58);
 					Buffer.BlockCopy(ciphertext, 0, output, 58, ciphertext.Length);
-					result = output;
+					return output;
 				}
 				finally
 				{
@@ -107,7 +106,6 @@ namespace Norrolia.Core.Services
 					CryptographicOperations.ZeroMemory(key);
 				}
 			}
-			return result;
 		}
 
 		public static byte[] Unpack(byte[] file, string password)
@@ -195,8 +193,7 @@ namespace Norrolia.Core.Services
 				argon2id.MemorySize = memorySize;
 				argon2id.Iterations = iterations;
 				argon2id.DegreeOfParallelism = parallelism;
-				byte[] result = argon2id.GetBytes(32);
-				return result;
+				return argon2id.GetBytes(32);
 			}
 			finally
 			{

@@ -338,9 +338,9 @@ namespace Norrolia.Core.Services
 			// Writing to a side file and moving it over the target means an interrupted write
 			// leaves an existing backup untouched. An older file with the .tmp name is
 			// overwritten.
-			string text = destinationPath + ".tmp";
-			File.WriteAllBytes(text, fileBytes);
-			File.Move(text, destinationPath, overwrite: true);
+			string tempPath = destinationPath + ".tmp";
+			File.WriteAllBytes(tempPath, fileBytes);
+			File.Move(tempPath, destinationPath, overwrite: true);
 		}
 
 		/// <summary>

@@ -43,7 +43,7 @@ public sealed class CryptoService : ICryptoService
         }
         finally
         {
-            // SEC-10: Zero sensitive data before returning (GC may otherwise read it)
+            // Zero sensitive data before returning (GC may otherwise read it)
             if (plainBytes != null) Array.Clear(plainBytes, 0, plainBytes.Length);
             Array.Clear(nonce, 0, nonce.Length);
             Array.Clear(tag, 0, tag.Length);
@@ -94,13 +94,13 @@ public sealed class CryptoService : ICryptoService
         if (salt == null || salt.Length < SaltBytes)
             throw new ArgumentException($"Salt must be at least {SaltBytes} bytes.", nameof(salt));
 
-        // ARGON-1: Argon2id password hashing standard.
+        // Argon2id password hashing standard.
         return BackupCryptoService.DeriveKey(masterPassword, salt, memorySize: 131072, iterations: 3, parallelism: 1);
     }
 
     public byte[] GenerateSalt()
     {
-        // SEC-08: RandomNumberGenerator.Fill is AOT-safe (no JIT-dependent reflection).
+        // RandomNumberGenerator.Fill is AOT-safe (no JIT-dependent reflection).
         var salt = new byte[SaltBytes];
         RandomNumberGenerator.Fill(salt);
         return salt;

@@ -63,10 +63,9 @@ public class SensitiveDataDetector
             {
                 if (IsValidIban(iban))
                 {
-                    var confidence = DetectionConfidence.High;
                     if (!IsOverlapping(matches, match.Index, match.Length))
                     {
-                        matches.Add(new SensitiveMatch(SensitiveDataType.IBAN, confidence, match.Index, match.Length, match.Value));
+                        matches.Add(new SensitiveMatch(SensitiveDataType.IBAN, DetectionConfidence.High, match.Index, match.Length, match.Value));
                     }
                 }
             }
@@ -91,7 +90,7 @@ public class SensitiveDataDetector
             {
                 // Processes one digit at a time so the remainder stays below 97 and no big integer
                 // is needed.
-                remainder = (int)((remainder * 10 + (d - '0')) % 97);
+                remainder = (remainder * 10 + (d - '0')) % 97;
             }
             // A valid IBAN leaves remainder 1 modulo 97.
             return remainder == 1;

@@ -89,10 +89,10 @@ public sealed partial class VaultBackupService
         // Unpack fails first on a wrong password; JSON errors after a successful unpack are
         // reported with the same error kind.
         var inner = BackupCryptoService.Unpack(fileBytes, password);
-        VaultBackupRoot? branch;
+        VaultBackupRoot? root;
         try
         {
-            branch = JsonSerializer.Deserialize<VaultBackupRoot>(inner, JsonSerializerOptionsInternal);
+            root = JsonSerializer.Deserialize<VaultBackupRoot>(inner, JsonSerializerOptionsInternal);
         }
         catch (Exception)
         {
@@ -100,25 +100,25 @@ public sealed partial class VaultBackupService
                 BackupCryptoService.BackupError.MauvaisMotDePasseOuCorrompu,
                 "Des échanges de données du blob privé n'aboutissent pas.");
         }
-        if (branch == null)
+        if (root == null)
             throw new BackupCryptoService.BackupException(
                 BackupCryptoService.BackupError.MauvaisMotDePasseOuCorrompu,
                 "Tu écraves l'état à un fichier vide ou non sérialisé.");
         // Ordinal comparison: a Kind differing only in case is treated as a foreign file.
-        if (!string.Equals(branch.Kind, VaultBackupRoot.CanonicalKind, StringComparison.Ordinal))
+        if (!string.Equals(root.Kind, VaultBackupRoot.CanonicalKind, StringComparison.Ordinal))
             throw new BackupCryptoService.BackupException(
                 BackupCryptoService.BackupError.PasNotreFichier,
                 "Des métadonnées Norrolia Backup incompatibles.");
 
         // A file with no notes array becomes an empty list, so callers never see null Notes.
-        branch.Notes ??= [];
+        root.Notes ??= [];
         // Only newer schemas are refused; Schema 0 or a missing value is accepted.
-        if (branch.Schema > 1)
+        if (root.Schema > 1)
             throw new BackupCryptoService.BackupException(
                 BackupCryptoService.BackupError.VersionTropRecente,
                 "Cette version app doit de peu manquer du schéma (Schema) ; D'autres changements en coulisse.");
 
-        return branch;
+        return root;
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ public sealed class VaultService : IVaultService, IDisposable
     /// Infinite span both parks the timer and makes it one-shot: each Change arms a single fire
     /// after _autoLockTimeout.
     /// </summary>
-    private static readonly TimeSpan s_debounceInactivity = Timeout.InfiniteTimeSpan;
+    private static readonly TimeSpan s_never = Timeout.InfiniteTimeSpan;
 
     private bool _disposed;
 
@@ -44,7 +44,7 @@ public sealed class VaultService : IVaultService, IDisposable
     {
         _cryptoService = cryptoService ?? throw new ArgumentNullException(nameof(cryptoService));
         // Created disarmed; it only starts counting once the vault is unlocked.
-        _autoLockDebounce = new Timer(_ => AutoLockTimerCallback(null), null, s_debounceInactivity, s_debounceInactivity);
+        _autoLockDebounce = new Timer(_ => AutoLockTimerCallback(null), null, s_never, s_never);
     }
 
     public bool IsVaultConfigured
@@ -265,7 +265,7 @@ public sealed class VaultService : IVaultService, IDisposable
             // the next unlock.
             if (_isUnlocked && !_disposed)
             {
-                _autoLockDebounce?.Change(_autoLockTimeout, s_debounceInactivity);
+                _autoLockDebounce?.Change(_autoLockTimeout, s_never);
             }
         }
     }
@@ -276,7 +276,7 @@ public sealed class VaultService : IVaultService, IDisposable
         {
             if (_isUnlocked && !_disposed)
             {
-                _autoLockDebounce?.Change(_autoLockTimeout, s_debounceInactivity);
+                _autoLockDebounce?.Change(_autoLockTimeout, s_never);
             }
         }
     }
@@ -330,13 +330,13 @@ public sealed class VaultService : IVaultService, IDisposable
     {
         if (_autoLockDebounce != null)
         {
-            _autoLockDebounce.Change(_autoLockTimeout, s_debounceInactivity);
+            _autoLockDebounce.Change(_autoLockTimeout, s_never);
         }
     }
 
     private void StopTimerLocked()
     {
-        _autoLockDebounce?.Change(s_debounceInactivity, s_debounceInactivity);
+        _autoLockDebounce?.Change(s_never, s_never);
     }
 
     private void ClearDerivedKeyLocked()
