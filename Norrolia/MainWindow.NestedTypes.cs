@@ -26,16 +26,16 @@ public sealed partial class MainWindow : Microsoft.UI.Xaml.Window, IComponentCon
     private struct NativeKeyInput
     {
         [FieldOffset(0)]
-        public uint Flags;
+        public uint Type;
         [FieldOffset(8)]
-        public ushort Kind;
+        public ushort VirtualKey;
         [FieldOffset(10)]
-        public ushort Version;
+        public ushort ScanCode;
         [FieldOffset(12)]
-        public uint Length;
+        public uint KeyFlags;
         [FieldOffset(16)]
-        public uint Offset;
+        public uint Time;
         [FieldOffset(24)]
-        public nuint Capacity;
+        public nuint ExtraInfo;
     }
 }

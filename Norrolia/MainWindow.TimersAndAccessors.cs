@@ -58,12 +58,12 @@ public sealed partial class MainWindow
     {
         return new NativeKeyInput
         {
-            Flags = 1u,
-            Kind = virtualKey,
-            Version = 0,
-            Length = keyFlags,
-            Offset = 0u,
-            Capacity = defaultExtraInfo
+            Type = 1u,
+            VirtualKey = virtualKey,
+            ScanCode = 0,
+            KeyFlags = keyFlags,
+            Time = 0u,
+            ExtraInfo = defaultExtraInfo
         };
     }
 
