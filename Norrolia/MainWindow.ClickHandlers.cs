@@ -96,7 +96,7 @@ public sealed partial class MainWindow : Window
 
     private async void ManageSnippets_Click(object? sender, RoutedEventArgs e)
     {
-        await LoadSnippetPreviewAsync(null);
+        await ShowSnippetDialogAsync(null);
     }
 
     private async void ActivateButton_Click(object sender, RoutedEventArgs e)

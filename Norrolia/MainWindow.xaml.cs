@@ -19,17 +19,17 @@ public sealed partial class MainWindow : Window
         // While a companion window is open, a repeat toggle closes it if it already has focus,
         // otherwise swaps the stored and current handles to bring it forward instead of opening a
         // second one.
-        if (isPasting && pendingPaste != null)
+        if (isPasting && clipWindow != null)
         {
             var hwnd = GetCurrentWindowHandle();
-            if (hwnd == pendingWindowHandle)
+            if (hwnd == clipWindowHandle)
             {
-                pendingPaste.Close();
+                clipWindow.Close();
             }
             else
             {
                 SetWindowHandle(hwnd);
-                SetCurrentWindowHandle(pendingWindowHandle);
+                SetCurrentWindowHandle(clipWindowHandle);
             }
             return;
         }
@@ -37,13 +37,13 @@ public sealed partial class MainWindow : Window
         // The current foreground handle is saved before the new window takes focus, so it can be
         // restored later.
         SetWindowHandle(GetCurrentWindowHandle());
-        pendingPaste = new ClipWindow(dataKey, clipStackService, offsetYPx, clipCacheService);
-        pendingWindowHandle = WinRT.Interop.WindowNative.GetWindowHandle(pendingPaste);
-        pendingPaste.Closed += OnWindowClosing;
+        clipWindow = new ClipWindow(dataKey, clipStackService, offsetYPx, clipCacheService);
+        clipWindowHandle = WinRT.Interop.WindowNative.GetWindowHandle(clipWindow);
+        clipWindow.Closed += OnWindowClosing;
 
-        pendingPaste.Activate(); 
+        clipWindow.Activate(); 
 
-        SetCurrentWindowHandle(pendingWindowHandle);
+        SetCurrentWindowHandle(clipWindowHandle);
         isPasting = true;
     }
 
@@ -121,7 +121,7 @@ public sealed partial class MainWindow : Window
 
     private void FocusSearchBox(KeyboardAccelerator sender, KeyboardAcceleratorInvokedEventArgs args)
     {
-        ((UIElement)ClipboardSearchInput).Focus(FocusState.Programmatic);
+        ClipboardSearchInput.Focus(FocusState.Programmatic);
         args.Handled = true;
     }
 
@@ -239,7 +239,7 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        expectedClip = item;
+        previewClip = item;
 
         if (item.IsImage)
         {
@@ -318,14 +318,14 @@ public sealed partial class MainWindow : Window
 
     private void OnCopyPreviewClick(object sender, RoutedEventArgs e)
     {
-        if (expectedClip == null)
+        if (previewClip == null)
         {
             return;
         }
 
-        if (expectedClip.IsImage)
+        if (previewClip.IsImage)
         {
-            _ = SaveClipImageAsync(expectedClip);
+            _ = SaveClipImageAsync(previewClip);
             return;
         }
 
@@ -354,7 +354,7 @@ public sealed partial class MainWindow : Window
     private void OnHidePreviewClick(object sender, RoutedEventArgs e)
     {
         DetailPanel.Visibility = Visibility.Collapsed;
-        expectedClip = null;
+        previewClip = null;
     }
 
     private void OnSnippetItemClick(object sender, ItemClickEventArgs e)
@@ -523,7 +523,7 @@ public sealed partial class MainWindow : Window
         windowKeyHandlerAttached = true;
         element.AddHandler(UIElement.KeyDownEvent, new KeyEventHandler(OnTabKeyDown), handledEventsToo: true);
         Activated += OnWindowActivated;
-        ((UIElement)ClipboardSearchInput).Focus(FocusState.Programmatic);
+        ClipboardSearchInput.Focus(FocusState.Programmatic);
     }
 
     private void OnWindowActivated(object sender, WindowActivatedEventArgs args)
@@ -608,12 +608,12 @@ public sealed partial class MainWindow : Window
         int pageIdx = TabSelector.SelectedIndex;
         if (pageIdx == 3)
         {
-            ((UIElement)SnippetSearchInput).Focus(FocusState.Programmatic);
+            SnippetSearchInput.Focus(FocusState.Programmatic);
             return;
         }
         if (pageIdx == 0)
         {
-            ((UIElement)ClipboardSearchInput).Focus(FocusState.Programmatic);
+            ClipboardSearchInput.Focus(FocusState.Programmatic);
             return;
         }
     }

@@ -16,7 +16,7 @@ public sealed partial class MainWindow : Window
     /// Writes a non-sensitive clip (image bytes or text) back to the clipboard and shows
     /// an error dialog when that fails.
     /// </summary>
-    private async Task RefreshClipPreviewAsync(ClipItem clip)
+    private async Task CopyClipToClipboardAsync(ClipItem clip)
     {
         // Sensitive clips are never copied here. They go through the access check in
         // OnClipRightTapped instead.
@@ -56,7 +56,7 @@ public sealed partial class MainWindow : Window
 
     private async void OnCopyPreviewClick(object sender, RoutedEventArgs e)
     {
-        await RefreshClipPreviewAsync(_previewClip);
+        await CopyClipToClipboardAsync(_previewClip);
     }
 
     private static async Task NoOpAsync()
@@ -134,7 +134,7 @@ public sealed partial class MainWindow : Window
 
             // The deferral holds the dialog open until Complete runs in finally. Cancel must be
             // set before that point, or the dialog closes even though decryption failed.
-            var rDeferral = eventArgs.GetDeferral();
+            var deferral = eventArgs.GetDeferral();
             progressRing.Visibility = Visibility.Visible; progressRing.IsActive = true;
             passwordBox.IsEnabled = false;
             dialog.IsPrimaryButtonEnabled = false; dialog.IsSecondaryButtonEnabled = false;
@@ -164,7 +164,7 @@ public sealed partial class MainWindow : Window
                 dialog.IsPrimaryButtonEnabled = true; dialog.IsSecondaryButtonEnabled = true;
                 errorInfo.Severity = InfoBarSeverity.Error; errorInfo.Message = localizer.GetLocalizedString("Common.Error_Dialog_Title") + ex.Message;
             }
-            finally { rDeferral.Complete(); }
+            finally { deferral.Complete(); }
         };
 
         // A backup is returned only when the dialog closes through the primary button. Cancel, or
@@ -178,7 +178,7 @@ public sealed partial class MainWindow : Window
         // The handler does nothing unless it is raised by a menu item whose Tag holds a snippet.
         if (sender is not MenuFlyoutItem menuItem) return;
         if (menuItem.Tag is not SnippetItem snippet) return;
-        await LoadSnippetPreviewAsync(snippet);
+        await ShowSnippetDialogAsync(snippet);
     }
 
     /// <summary>
@@ -188,7 +188,7 @@ public sealed partial class MainWindow : Window
     /// null = create a new one ("New"); otherwise edit the given snippet ("Edit") - in both
     /// cases via <c>SaveSnippet</c>.
     /// </summary>
-    private async Task LoadSnippetPreviewAsync(SnippetItem? snippet)
+    private async Task ShowSnippetDialogAsync(SnippetItem? snippet)
     {
         var titleBox = new Microsoft.UI.Xaml.Controls.TextBox { Header = Localize("Common.Snippet_Title_Placeholder"), PlaceholderText = Localize("Common.Snippet_Title_Placeholder"), Margin = new Microsoft.UI.Xaml.Thickness(0, 0, 0, 10) };
         var shortcutBox = new Microsoft.UI.Xaml.Controls.TextBox { Header = Localize("Common.Snippet_Shortcut_Placeholder"), PlaceholderText = Localize("Common.Snippet_Shortcut_Placeholder"), Margin = new Microsoft.UI.Xaml.Thickness(0, 0, 0, 15) };
@@ -263,8 +263,7 @@ public sealed partial class MainWindow : Window
         App.GetActivityService()?.ResetActivityTimer();
         var menuItem = sender as MenuFlyoutItem;
         if (menuItem?.Tag is not ClipItem clip) return;
-        var isSensitive = clip.IsSensitive;
-        if (isSensitive)
+        if (clip.IsSensitive)
         {
             // A denied or cancelled access check ends the handler with nothing changed.
             if (!await RequestAccessAsync(AccessMode.Access)) return;
