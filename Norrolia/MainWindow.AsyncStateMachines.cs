@@ -777,7 +777,7 @@ public sealed partial class MainWindow : Window
 
         public StorageFile SelectedFile;
 
-        public bool HasPassword;
+        public bool Succeeded;
 
         [StructLayout(LayoutKind.Auto)]
         internal partial struct DialogClickFlow : IAsyncStateMachine

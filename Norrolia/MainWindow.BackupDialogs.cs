@@ -177,14 +177,14 @@ public sealed partial class MainWindow : Window
         ctx.PrimaryBrush = new SolidColorBrush(Microsoft.UI.Colors.DodgerBlue);
         ctx.NewPasswordBox.PasswordChanged += ctx.OnNewPasswordChanged;
         ctx.ConfirmPasswordBox.PasswordChanged += ctx.OnConfirmPasswordChanged;
-        ctx.HasPassword = false;
+        ctx.Succeeded = false;
         ctx.Dialog.PrimaryButtonClick += ctx.OnExportPrimaryButtonClick;
 
         await ctx.Dialog.ShowAsync();
 
-        // HasPassword starts false and is only read here after the dialog closes; the success
+        // Succeeded starts false and is only read here after the dialog closes; the success
         // message appears only when the export handler set it.
-        if (ctx.HasPassword)
+        if (ctx.Succeeded)
         {
             await WarnAsync(
                 ctx.Localizer.GetLocalizedString("backupExportSuccessTitle"),
@@ -196,7 +196,7 @@ public sealed partial class MainWindow : Window
     /// Per-dialog state for the import flow, kept together so the button handler can reach the
     /// dialog's controls and store the decrypted Backup.
     /// </summary>
-    private sealed class ClipItemEditor
+    private sealed class ImportDialogContext
     {
         public ContentDialog Dialog;
         public PasswordBox PasswordBox;
@@ -213,12 +213,12 @@ public sealed partial class MainWindow : Window
         public async void OnImportPrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
             var input = new DecryptionInput();
-            input.Editor = this;
-            input.Title = PasswordBox.Password;
+            input.Context = this;
+            input.Password = PasswordBox.Password;
 
             // An empty passphrase keeps the dialog open without starting decryption; the button
             // stays enabled so the user can type and retry.
-            if (string.IsNullOrEmpty(input.Title))
+            if (string.IsNullOrEmpty(input.Password))
             {
                 args.Cancel = true;
                 return;

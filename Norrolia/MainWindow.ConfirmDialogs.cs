@@ -17,12 +17,12 @@ public sealed partial class MainWindow : Window
         internal async void OnPrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
         {
             var options = new DialogOptions();
-            options.Options = this;
-            options.ExportName = NewPasswordBox.Password;
+            options.Context = this;
+            options.Password = NewPasswordBox.Password;
             // Closing is blocked unless the password rates at least Medium and matches the
             // confirmation exactly, with case and culture ignored in neither.
-            if (PasswordStrengthEvaluator.Evaluate(options.ExportName) < PasswordStrength.Medium
-                || !string.Equals(options.ExportName, ConfirmPasswordBox.Password, StringComparison.Ordinal))
+            if (PasswordStrengthEvaluator.Evaluate(options.Password) < PasswordStrength.Medium
+                || !string.Equals(options.Password, ConfirmPasswordBox.Password, StringComparison.Ordinal))
             {
                 args.Cancel = true;
                 return;
@@ -65,8 +65,8 @@ public sealed partial class MainWindow : Window
                     // catch below.
                     options.Payload = await Task.Run(() => options.BuildPayload());
                     await Task.Run(() => options.WritePayload());
-                    // HasPassword is set only after both payload steps completed without throwing.
-                    HasPassword = true;
+                    // Succeeded is set only after both payload steps completed without throwing.
+                    Succeeded = true;
                 }
                 catch (Exception ex)
                 {
@@ -103,8 +103,8 @@ public sealed partial class MainWindow : Window
 
     private sealed class DecryptionInput
     {
-        public string Title;
-        public ClipItemEditor Editor;
+        public string Password;
+        public ImportDialogContext Context;
     }
 
     private sealed class SecureNoteContext
@@ -351,6 +351,6 @@ public sealed partial class MainWindow : Window
             return;
         }
 
-        await RefreshClipPreviewAsync(clip);
+        await CopyClipToClipboardAsync(clip);
     }
 }

@@ -99,16 +99,16 @@ public sealed partial class MainWindow : Window
 
     private async void ImportBackup()
     {
-        var editor = new ClipItemEditor();
-        editor.Localizer = Localizer.Get();
+        var ctx = new ImportDialogContext();
+        ctx.Localizer = Localizer.Get();
 
         // Both services are needed to restore the backup and apply its settings, so the import
         // stops before a file is picked if either is missing.
         if (App.GetClipRepository() == null || App.GetSettingsService() == null)
         {
             await ShowMessageAsync(
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136851761)),
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136852050)));
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136851761)),
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136852050)));
             return;
         }
 
@@ -128,30 +128,30 @@ public sealed partial class MainWindow : Window
         {
             // The whole file is read into memory, and any I/O failure is reported to the user. The
             // bytes are decrypted only after a password is entered.
-            editor.EncryptedData = File.ReadAllBytes(file.Path);
+            ctx.EncryptedData = File.ReadAllBytes(file.Path);
         }
         catch (Exception ex)
         {
             await ShowMessageAsync(
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136851743)),
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850173)) + ResourceLookup.GetString(1136852665) + ex.Message);
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136851743)),
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850173)) + ResourceLookup.GetString(1136852665) + ex.Message);
             return;
         }
 
-        editor.PasswordBox = new PasswordBox
+        ctx.PasswordBox = new PasswordBox
         {
-            PlaceholderText = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850141)),
+            PlaceholderText = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850141)),
             PasswordRevealMode = PasswordRevealMode.Peek,
             MaxLength = 128
         };
-        editor.InfoBar = new InfoBar
+        ctx.InfoBar = new InfoBar
         {
             IsOpen = true,
             IsClosable = false,
             Severity = InfoBarSeverity.Informational,
-            Message = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850107))
+            Message = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850107))
         };
-        editor.ProgressRing = new ProgressRing
+        ctx.ProgressRing = new ProgressRing
         {
             IsActive = false,
             Visibility = Visibility.Collapsed,
@@ -161,36 +161,36 @@ public sealed partial class MainWindow : Window
         };
 
         var panel = new StackPanel { Spacing = 12, MinWidth = 380 };
-        panel.Children.Add(editor.InfoBar);
-        panel.Children.Add(editor.PasswordBox);
-        panel.Children.Add(editor.ProgressRing);
+        panel.Children.Add(ctx.InfoBar);
+        panel.Children.Add(ctx.PasswordBox);
+        panel.Children.Add(ctx.ProgressRing);
 
-        editor.Dialog = new ContentDialog
+        ctx.Dialog = new ContentDialog
         {
             XamlRoot = Content.XamlRoot,
             RequestedTheme = GetDialogTheme(),
-            Title = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850079)),
+            Title = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850079)),
             Content = panel,
-            PrimaryButtonText = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850047)),
-            CloseButtonText = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136845526)),
+            PrimaryButtonText = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850047)),
+            CloseButtonText = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136845526)),
             DefaultButton = ContentDialogButton.Primary,
             IsPrimaryButtonEnabled = false
         };
 
-        editor.PasswordBox.PasswordChanged += editor.OnPasswordChanged;
+        ctx.PasswordBox.PasswordChanged += ctx.OnPasswordChanged;
         // Backup is cleared before the dialog opens because it is the only signal, read after
         // ShowAsync returns, that the primary handler produced a usable backup.
-        editor.Backup = null;
-        editor.Dialog.PrimaryButtonClick += editor.OnPrimaryButtonClick;
+        ctx.Backup = null;
+        ctx.Dialog.PrimaryButtonClick += ctx.OnPrimaryButtonClick;
 
         // The dialog can close on the primary button with no parsed backup, for example when
         // decryption fails inside the click handler, so a null Backup is treated as a cancel and
         // nothing is restored.
-        if (await editor.Dialog.ShowAsync() != ContentDialogResult.Primary || editor.Backup == null)
+        if (await ctx.Dialog.ShowAsync() != ContentDialogResult.Primary || ctx.Backup == null)
             return;
 
-        var clipCount = editor.Backup.Sections.Clips.Count;
-        var snippetCount = editor.Backup.Sections.Snippets.Count;
+        var clipCount = ctx.Backup.Sections.Clips.Count;
+        var snippetCount = ctx.Backup.Sections.Snippets.Count;
 
         // The restore replaces existing data, so the user confirms a second time. The counts show
         // what will be restored, and Close is the default button to avoid an accidental overwrite.
@@ -198,18 +198,18 @@ public sealed partial class MainWindow : Window
         {
             XamlRoot = Content.XamlRoot,
             RequestedTheme = GetDialogTheme(),
-            Title = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850000)),
+            Title = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850000)),
             Content = new TextBlock
             {
                 TextWrapping = TextWrapping.Wrap,
-                Text = string.Format(editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136849983)), clipCount, snippetCount)
+                Text = string.Format(ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136849983)), clipCount, snippetCount)
                     + ResourceLookup.GetString(1136852641)
-                    + editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136849950))
+                    + ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136849950))
                     + ResourceLookup.GetString(1136852641)
-                    + editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850429))
+                    + ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850429))
             },
-            PrimaryButtonText = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850393)),
-            CloseButtonText = editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136845526)),
+            PrimaryButtonText = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850393)),
+            CloseButtonText = ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136845526)),
             DefaultButton = ContentDialogButton.Close
         };
 
@@ -218,21 +218,21 @@ public sealed partial class MainWindow : Window
 
         try
         {
-            var clips = BackupService.ToClipItems(editor.Backup.Sections.Clips);
-            var snippets = BackupService.ToSnippetItems(editor.Backup.Sections.Snippets);
+            var clips = BackupService.ToClipItems(ctx.Backup.Sections.Clips);
+            var snippets = BackupService.ToSnippetItems(ctx.Backup.Sections.Snippets);
             // Clips, snippets and images are restored before the settings are applied. A failure
             // at any step is caught below and reported with the exception message.
-            App.GetClipRepository().RestoreFromBackup(clips, snippets, editor.Backup.Sections.Images, editor.Backup.IncludeImages);
-            ApplyBackupSettings(editor.Backup.Sections.Settings);
+            App.GetClipRepository().RestoreFromBackup(clips, snippets, ctx.Backup.Sections.Images, ctx.Backup.IncludeImages);
+            ApplyBackupSettings(ctx.Backup.Sections.Settings);
             await ShowMessageAsync(
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850362)),
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850332)));
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850362)),
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850332)));
         }
         catch (Exception ex)
         {
             await ShowMessageAsync(
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850288)),
-                editor.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850258)) + ResourceLookup.GetString(1136852641) + ex.Message);
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850288)),
+                ctx.Localizer.GetLocalizedString(ResourceLookup.GetString(1136850258)) + ResourceLookup.GetString(1136852641) + ex.Message);
         }
     }
 
