@@ -114,11 +114,11 @@ public sealed partial class App : Application
             while (true)
             {
                 var context = new LoadContext();
-                context.context = state;
+                context.state = state;
                 // Continuations run asynchronously so the submit handler that completes this
                 // source does not run the key work inline.
-                context.context.completion = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-                context.result = await context.context.completion.Task;
+                context.state.completion = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+                context.password = await context.state.completion.Task;
                 splash.SetBusy(true);
                 string key = await Task.Run<string>(context.OpenStorage);
                 // On first run there is nothing to verify against; otherwise a wrong key loops
@@ -147,7 +147,7 @@ public sealed partial class App : Application
 
     private sealed partial class LoadContext
     {
-        public string result = null!;
-        public ProgressState context = null!;
+        public string password = null!;
+        public ProgressState state = null!;
     }
 }

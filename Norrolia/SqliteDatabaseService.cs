@@ -201,12 +201,12 @@ public sealed partial class SqliteDatabaseService : IDatabaseService
     /// Adds a new clip to the database with optional encryption for sensitive content.
     /// Applies batch management to limit database size.
     /// </summary>
-    /// <param name="item">The clip content to add</param>
-    public void AddClip(string item, bool isSensitive = false, string sensitiveType = "")
+    /// <param name="content">The clip content to add</param>
+    public void AddClip(string content, bool isSensitive = false, string sensitiveType = "")
     {
         using var connection = CreateConnection();
 
-        var contentToStore = item;
+        var contentToStore = content;
         bool isEncrypted = false;
         var settings = App.GetSettingsService();
         // With no settings service, or no current settings, a sensitive clip is encrypted by
@@ -214,7 +214,7 @@ public sealed partial class SqliteDatabaseService : IDatabaseService
         bool shouldEncrypt = settings == null || (settings.Current?.ShouldAutoEncrypt(sensitiveType) ?? true);
         if (isSensitive && shouldEncrypt)
         {
-            var enc = EncryptIfSensitive(item);
+            var enc = EncryptIfSensitive(content);
             // If EncryptIfSensitive returns null, the clip is stored as plain text and isEncrypted
             // stays false, so it takes the plain content-dedup path below.
             if (enc != null) { contentToStore = enc; isEncrypted = true; }
@@ -237,7 +237,7 @@ public sealed partial class SqliteDatabaseService : IDatabaseService
                     // A row that fails to decrypt is treated as a non-match rather than aborting
                     // the whole add.
                     try { decrypted = Decrypt(stored); } catch { decrypted = null; }
-                    if (decrypted != null && decrypted == item)
+                    if (decrypted != null && decrypted == content)
                     {
                         existingId = id;
                         // The scan stops at the first matching row, so only that row is moved to
@@ -378,8 +378,7 @@ public sealed partial class SqliteDatabaseService : IDatabaseService
         if (reader.Read())
         {
             // GetBytes turns the BLOB column into a byte array; a missing row gives null instead.
-            var data = GetBytes(reader, 0);
-            return data;
+            return GetBytes(reader, 0);
         }
 
         return null;
@@ -388,10 +387,10 @@ public sealed partial class SqliteDatabaseService : IDatabaseService
     /// <summary>
     /// Encrypts the given value and stores it in the given row.
     /// </summary>
-    public void SecureExistingClip(int clipImageId, string vaultKey)
+    public void SecureExistingClip(int clipImageId, string clearContent)
     {
         // If encryption yields null, nothing is written, so the row keeps its current Png value.
-        var encrypted = EncryptIfSensitive(vaultKey);
+        var encrypted = EncryptIfSensitive(clearContent);
         if (encrypted == null)
             return;
 
