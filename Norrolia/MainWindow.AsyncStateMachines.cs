@@ -27,12 +27,12 @@ public sealed partial class MainWindow : Window
         /// </summary>
         void IAsyncStateMachine.MoveNext()
         {
-            int num = this.State;
+            int state = this.State;
             MainWindow owner = this.Owner;
             try
             {
                 bool suspended;
-                switch (num)
+                switch (state)
                 {
                     case 0:
                     case 3:
@@ -289,14 +289,14 @@ public sealed partial class MainWindow : Window
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = this.State;
+            int state = this.State;
             MainWindow owner = this.Owner;
             try
             {
                 TaskAwaiter<ContentDialogResult> awaiter;
                 // Any state other than 0 is a first entry. State 0 means the dialog has closed and
                 // the flow is resuming.
-                if (num != 0)
+                if (state != 0)
                 {
                     ContentDialog dialog = new ContentDialog
                     {
@@ -363,21 +363,21 @@ public sealed partial class MainWindow : Window
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = this.State;
+            int state = this.State;
             MainWindow owner = this.Owner;
             try
             {
                 // On resume (state 0) the save step is skipped because it already ran before the
                 // await. On first entry, a false return from the save ends the flow with no
                 // change.
-                if (num == 0 || SaveSelectedLanguage(owner))
+                if (state == 0 || SaveSelectedLanguage(owner))
                 {
                     // Any failure while switching or refreshing is swallowed. The restart notice
                     // below is still shown, so the user has a way to get the new language.
                     try
                     {
                         TaskAwaiter awaiter;
-                        if (num != 0)
+                        if (state != 0)
                         {
                             // The language applied comes from App.ResolveLanguage, not directly
                             // from the combo box tag saved just before.
@@ -395,9 +395,9 @@ public sealed partial class MainWindow : Window
                         {
                             awaiter = this.LanguageAwaiter;
                             this.LanguageAwaiter = default(TaskAwaiter);
-                            // num is also reset here, keeping the local in step with the field
+                            // state is also reset here, keeping the local in step with the field
                             // after resuming.
-                            num = (this.State = -1);
+                            state = (this.State = -1);
                         }
                         awaiter.GetResult();
                         App.ApplyLanguage(this.Language);
@@ -477,7 +477,7 @@ public sealed partial class MainWindow : Window
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = this.State;
+            int state = this.State;
             MainWindow owner = this.Owner;
             try
             {
@@ -485,7 +485,7 @@ public sealed partial class MainWindow : Window
                 TaskAwaiter<ContentDialogResult> awaiter;
                 // State 0 resumes after the upgrade notice and 1 after the transform error. Both
                 // only end the flow. State 2 resumes after the preview and may copy the result.
-                switch (num)
+                switch (state)
                 {
                     case 0:
                     case 1:
@@ -690,14 +690,14 @@ public sealed partial class MainWindow : Window
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = this.State;
+            int state = this.State;
             MainWindow owner = this.Owner;
             try
             {
                 TaskAwaiter awaiter;
                 // States 0 (notice) and 1 (note opened) resume the same way. Both only finish the
                 // awaited task.
-                if (num != 0 && num != 1)
+                if (state != 0 && state != 1)
                 {
                     // Opening this counts as user activity, so the session's idle timer is reset
                     // first.
